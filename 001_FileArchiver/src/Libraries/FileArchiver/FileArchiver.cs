@@ -167,7 +167,7 @@ namespace FileArchiverLib
                 if (!Directory.Exists(outputFolder))
                     Directory.CreateDirectory(outputFolder);
 
-                FileStream streamWriter = File.Create(outputFolder + @"\" + theEntry.Name);
+                FileStream streamWriter = File.Create(outputFolder + Path.DirectorySeparatorChar + theEntry.Name);
 
                 int size = (int)theEntry.Size;
                 byte[] data = new byte[size];
@@ -265,8 +265,8 @@ namespace FileArchiverLib
                             break;
                     }
 
-                    if (destination.DestinationFolder[destination.DestinationFolder.Length-1] != '\\')
-                        destinationPath = destination.DestinationFolder + @"\" + dirName;
+                    if (destination.DestinationFolder[destination.DestinationFolder.Length-1] != Path.DirectorySeparatorChar)
+                        destinationPath = destination.DestinationFolder + Path.DirectorySeparatorChar + dirName;
                     else
                         destinationPath = destination.DestinationFolder + dirName;
 
@@ -285,7 +285,7 @@ namespace FileArchiverLib
                         Directory.CreateDirectory(destinationPath);
 
                     // Actual file path to move to
-                    destinationPath = destinationPath + @"\" + f.Name;
+                    destinationPath = destinationPath + Path.DirectorySeparatorChar + f.Name;
 
                     // If this file already exists in the destination then delete it if we're supposed to overwrite files
                     if (File.Exists(destinationPath))
