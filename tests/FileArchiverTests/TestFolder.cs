@@ -13,6 +13,11 @@ namespace FileArchiverLib
 
         public string Root { get; } = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
 
+        public TestFolder()
+        {
+            Directory.CreateDirectory(Root);
+        }
+
         public string PathOf(string relativePath)
         {
             return Path.Combine(Root, relativePath);
