@@ -96,9 +96,14 @@ namespace FileArchiverSvc
             folder.Make("in/a.log", "a", OldDate);
 
             Run("mono-service", "-l:" + lockFile + " \"" + Path.Combine(bin, "FileArchiverSvc.exe") + "\"", folder.Root);
-            Assert.True(WaitFor(() => File.Exists(folder.PathOf("archive/03-15-2020/a.log"))));
-
-            Run("kill", File.ReadAllText(lockFile), folder.Root);
+            try
+            {
+                Assert.True(WaitFor(() => File.Exists(folder.PathOf("archive/03-15-2020/a.log"))));
+            }
+            finally
+            {
+                Run("kill", File.ReadAllText(lockFile), folder.Root);
+            }
             Assert.True(WaitFor(() => !File.Exists(lockFile)));
             folder.Make("in/b.log", "b", OldDate);
             Thread.Sleep(3000);
