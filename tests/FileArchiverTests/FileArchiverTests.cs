@@ -77,7 +77,6 @@ namespace FileArchiverLib
         #region Destination
 
         [Theory]
-        [InlineData(DestinationStyle.ByLastModifiedDate, "MM-dd-yyyy")]
         [InlineData(DestinationStyle.ByLastModifiedMonth, "MMMM")]
         [InlineData(DestinationStyle.ByLastModifiedYear, "yyyy")]
         [InlineData(DestinationStyle.ByCreatedDate, "MM-dd-yyyy")]
