@@ -82,16 +82,19 @@ namespace FileArchiverSvc
             Assert.Equal(new[] { "c.log" }, folder.Names("in"));
         }
 
-        [Fact]
-        public void ServiceArchivesOnItsTimerUntilStopped()
+        [Theory]
+        [InlineData("1000")]
+        [InlineData("0")]   // not a valid interval: the timer keeps its 10 s default
+        [InlineData("1")]   // ticks that come while a run goes on are skipped
+        public void ServiceArchivesOnItsTimerUntilStopped(string interval)
         {
-            // A copy of the program whose config ticks every second
+            // A copy of the program whose config ticks every interval
             string bin = folder.PathOf("bin");
             Directory.CreateDirectory(bin);
             foreach (string file in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory, "*.dll").Concat(new[] { Exe }))
                 File.Copy(file, Path.Combine(bin, Path.GetFileName(file)));
             File.WriteAllText(Path.Combine(bin, "FileArchiverSvc.exe.config"),
-                File.ReadAllText(Exe + ".config").Replace("\"ServiceTimerInterval\" value=\"60000\"", "\"ServiceTimerInterval\" value=\"1000\""));
+                File.ReadAllText(Exe + ".config").Replace("\"ServiceTimerInterval\" value=\"60000\"", "\"ServiceTimerInterval\" value=\"" + interval + "\""));
             string lockFile = folder.PathOf("service.lock");
             folder.Make("in/a.log", "a", OldDate);
 

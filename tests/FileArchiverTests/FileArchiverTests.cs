@@ -115,13 +115,18 @@ namespace FileArchiverLib
             destination.ZipOutput = true;
             folder.Make("src/a.log", "a", OldDate);
             Assert.True(Archive());
-            folder.Make("src/b.log", "b", OldDate);
+            // The new a.log replaces the zipped one, and b.log comes after it
+            folder.Make("src/a.log", "new a", OldDate);
+            folder.Make("src/sub/b.log", "b", OldDate);
+            destination.OverwriteFiles = true;
+            source.IncludeSubFolders = true;
             Assert.True(Archive());
 
             Assert.False(Directory.Exists(folder.PathOf("dst/03-15-2020")));
             using (ZipFile zip = new ZipFile(folder.PathOf("dst/03-15-2020.zip")))
             {
                 Assert.Equal(new[] { "a.log", "b.log" }, zip.Cast<ZipEntry>().Select(entry => entry.Name).OrderBy(name => name));
+                Assert.Equal("new a", new StreamReader(zip.GetInputStream(zip.GetEntry("a.log"))).ReadToEnd());
             }
         }
 

@@ -277,8 +277,8 @@ namespace FileArchiverLib
                         if (compresedFolderList.Exists(item => item == destinationPath) == false)
                             compresedFolderList.Add(destinationPath);
 
-                    // If the target folder name exist, then uncompress it
-                    if (File.Exists(destinationPath + ".zip"))
+                    // If the target folder name exist, and isn't unpacked yet, then uncompress it
+                    if (File.Exists(destinationPath + ".zip") && !Directory.Exists(destinationPath))
                         UnCompressFolder(destinationPath + ".zip", destinationPath);
 
                     if (!Directory.Exists(destinationPath))

@@ -59,10 +59,10 @@ namespace FileArchiverSvc
 
             try
             {
-                _fileServiceTimer.Interval =
-                    Convert.ToInt32(ConfigurationManager.AppSettings["ServiceTimerInterval"]);
                 _fileServiceTimer.Elapsed +=
                     new ElapsedEventHandler(FileArchiveTimer_Tick);
+                _fileServiceTimer.Interval =
+                    Convert.ToInt32(ConfigurationManager.AppSettings["ServiceTimerInterval"]);
             }
             catch (Exception ex)
             {
@@ -82,7 +82,17 @@ namespace FileArchiverSvc
 
         private void FileArchiveTimer_Tick(object source, ElapsedEventArgs e)
         {
-            Archive();
+            // Skip the tick while the last run is still going
+            if (!Monitor.TryEnter(_fileServiceTimer))
+                return;
+            try
+            {
+                Archive();
+            }
+            finally
+            {
+                Monitor.Exit(_fileServiceTimer);
+            }
         }
 
         public void Archive()
