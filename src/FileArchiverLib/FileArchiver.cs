@@ -198,12 +198,11 @@ namespace FileArchiverLib
         {
             string source = "File Archiver";
             string log = "Application";
-            string strMessage = error;
 
             if (!EventLog.SourceExists(source))
                 EventLog.CreateEventSource(source, log);
 
-            EventLog.WriteEntry(source, strMessage, EventLogEntryType.Error);
+            EventLog.WriteEntry(source, error, EventLogEntryType.Error);
         }
 
         /// <summary>

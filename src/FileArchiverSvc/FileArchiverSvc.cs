@@ -31,14 +31,13 @@ namespace FileArchiverSvc
 
         private void LogError(string error)
         {
-            string eventLogName = "File Archiver";
-            string sourceName = "Application";
-            string strLogString = error;
-            if (!EventLog.SourceExists(eventLogName))
+            string source = "File Archiver";
+            string log = "Application";
+            if (!EventLog.SourceExists(source))
             {
-                EventLog.CreateEventSource(eventLogName, sourceName);
+                EventLog.CreateEventSource(source, log);
             }
-            EventLog.WriteEntry(eventLogName, strLogString, EventLogEntryType.Error);
+            EventLog.WriteEntry(source, error, EventLogEntryType.Error);
         }
 
         public FileArchiverSvc()
