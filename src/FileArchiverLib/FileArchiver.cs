@@ -134,14 +134,14 @@ namespace FileArchiverLib
                 FileInfo fileInfo = new FileInfo(f);
                 ZipEntry zipEntry = new ZipEntry(fileInfo.Name);
 
-                FileStream fileSream = File.OpenRead(f);
-                byte[] buffer = new byte[Convert.ToInt32(fileSream.Length)];
+                FileStream fileStream = File.OpenRead(f);
+                byte[] buffer = new byte[Convert.ToInt32(fileStream.Length)];
 
-                fileSream.Read(buffer, 0, (int)fileSream.Length);
+                fileStream.Read(buffer, 0, (int)fileStream.Length);
 
                 zipEntry.DateTime = fileInfo.LastWriteTime;
-                zipEntry.Size = fileSream.Length;
-                fileSream.Close();
+                zipEntry.Size = fileStream.Length;
+                fileStream.Close();
                 zipOutputStream.PutNextEntry(zipEntry);
                 zipOutputStream.Write(buffer, 0, buffer.Length);
 
@@ -231,7 +231,7 @@ namespace FileArchiverLib
             if (fileList == null)
                 return false;
 
-            List<String> compresedFolderList = new List<String>();
+            List<String> compressedFolderList = new List<String>();
 
             foreach (FileInfo f in fileList)
             {
@@ -273,8 +273,8 @@ namespace FileArchiverLib
                     // list of folders to compress after adding
                     // all files.
                     if(destination.ZipOutput == true)
-                        if (compresedFolderList.Exists(item => item == destinationPath) == false)
-                            compresedFolderList.Add(destinationPath);
+                        if (compressedFolderList.Exists(item => item == destinationPath) == false)
+                            compressedFolderList.Add(destinationPath);
 
                     // If the target folder name exist, and isn't unpacked yet, then uncompress it
                     if (File.Exists(destinationPath + ".zip") && !Directory.Exists(destinationPath))
@@ -307,7 +307,7 @@ namespace FileArchiverLib
 
             // Compress the destination folder(s) if we're supposed to
             if(destination.ZipOutput)
-                foreach (String s in compresedFolderList)
+                foreach (String s in compressedFolderList)
                 {
                     try
                     {
