@@ -15,10 +15,7 @@ namespace FileArchiverLib
         /// <returns>The loaded config</returns>
         public static ArchiveConfig LoadFromAppConfig()
         {
-            // Get config data
-            ArchiveConfig archiveConfig = (ArchiveConfig)ConfigurationManager.GetSection("ArchiveConfig");
-
-            return archiveConfig;
+            return (ArchiveConfig)ConfigurationManager.GetSection("ArchiveConfig");
         }
 
         /// <summary>
@@ -30,8 +27,7 @@ namespace FileArchiverLib
         {
             get
             {
-                ArchiveConfigItemCollection elementCollection = (ArchiveConfigItemCollection)this["ArchiveConfigItems"];
-                return elementCollection;
+                return (ArchiveConfigItemCollection)this["ArchiveConfigItems"];
             }
         }
     }
